@@ -57,7 +57,7 @@ namespace InstallRunnerProc
                 WorkingDirectory = installDir
             };
 
-            string path_env = Environment.GetEnvironmentVariable("Path");
+            string path_env = Environment.GetEnvironmentVariable("PATH");
             // Substring match, so a longer path containing installDir counts as present. Only this
             // process's PATH changes, which the relaunched application inherits.
             if( !path_env.Contains(installDir))
