@@ -308,9 +308,7 @@ namespace JALRIVIO.JPEGmini.JPEGminiTool
                 var totalInput = GetData(Keys.TotalInput);
                 SetData(Keys.TotalInput, totalInput + originalFileSize);
 
-                // SessionInput is set to the updated all-time input, the same value just stored in
-                // TotalInput, so it is not a per-session sum here.
-                SetData(Keys.SessionInput, totalInput + originalFileSize);
+                Increment(Keys.SessionInput, originalFileSize);
 
                 LoggerService.Current.LogDebug(String.Format("update result{0}", _result.TotalSpaceSavedInCurrentOparation));
                 var size = _result.TotalSpaceSavedInCurrentOparation > 0
