@@ -11,6 +11,7 @@ namespace JALRIVIO.JPEGMini.Common
     /// </summary>
     public class LoggerService
     {
+        private static readonly int ProcessId = System.Diagnostics.Process.GetCurrentProcess().Id;
         private static string _path;
 
         public static LoggerService Current { get; } = new LoggerService();
@@ -34,7 +35,7 @@ namespace JALRIVIO.JPEGMini.Common
         private static void Write(string level, string message)
         {
             if (_path == null) return;
-            var line = Encoding.UTF8.GetBytes($"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{level}] ({System.Diagnostics.Process.GetCurrentProcess().Id}) {message}{Environment.NewLine}");
+            var line = Encoding.UTF8.GetBytes($"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{level}] ({ProcessId}) {message}{Environment.NewLine}");
             try
             {
                 using (var file = new FileStream(_path, FileMode.Append, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
