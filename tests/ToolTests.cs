@@ -167,16 +167,16 @@ public class ToolTests : IDisposable
     public void Without_statistics_totals_are_imported_from_this_tools_older_settings()
     {
         var settings = Path.Combine(_root, "Local", "JALRIVIO_Ltd");
-        WriteUserConfig(Path.Combine(settings, "JPEGminiTool.exe_Url_a", "1.0"), 100);
-        WriteUserConfig(Path.Combine(settings, "JPEGminiTool.exe_Url_a", "2.0"), 50);
+        WriteUserConfig(Path.Combine(settings, "JPEGminiTool.exe_Url_a", "1.0"), 3000000000);
+        WriteUserConfig(Path.Combine(settings, "JPEGminiTool.exe_Url_a", "2.0"), 2000000000);
         WriteUserConfig(Path.Combine(settings, "JPEGminiToolCmd.exe_Url_b", "1.0"), 1000);
 
         var read = new DataPersistant();
         read.LoadDataLocked();
-        Assert.Equal(150ul, read.GetData(DataPersistant.Keys.TotalInput));
+        Assert.Equal(5000000000ul, read.GetData(DataPersistant.Keys.TotalInput));
     }
 
-    private static void WriteUserConfig(string folder, int totalInput)
+    private static void WriteUserConfig(string folder, uint totalInput)
     {
         Directory.CreateDirectory(folder);
         File.WriteAllText(Path.Combine(folder, "user.config"),

@@ -147,7 +147,7 @@ namespace JALRIVIO.JPEGmini.JPEGminiTool
                 return;
             }
 
-            var values = new Dictionary<string, uint>();
+            var values = new Dictionary<string, UInt64>();
 
             foreach (var dir in directories)
             {
@@ -167,9 +167,11 @@ namespace JALRIVIO.JPEGmini.JPEGminiTool
                             if (element.Attributes["name"] != null)
                             {
                                 var newKey = element.Attributes["name"].Value;
-                                // A value that is not a valid non-negative 32-bit integer throws,
-                                // and the catch below then drops the rest of that folder's files.
-                                var value = uint.Parse(element.InnerText);
+                                // A setting whose value is not a non-negative 32-bit integer is
+                                // not a statistic and is skipped.
+                                uint value;
+                                if (!uint.TryParse(element.InnerText, out value))
+                                    continue;
                                 // Counts from every matching older settings file are summed, so
                                 // the same key found in several version folders adds up.
                                 if (values.Any(pair => pair.Key == newKey))
@@ -193,10 +195,10 @@ namespace JALRIVIO.JPEGmini.JPEGminiTool
             {
                 foreach (var value in values.Keys)
                 {
-                    // Any setting name not found in _stringToKeys throws here, and the single try
-                    // around the loop then skips every remaining imported value, not just the bad
-                    // one.
-                    SetData(_stringToKeys[value], values[value]);
+                    // A setting name not found in _stringToKeys is not a statistic and is skipped.
+                    Keys key;
+                    if (_stringToKeys.TryGetValue(value, out key))
+                        SetData(key, values[value]);
                 }
             }
             catch (Exception e)

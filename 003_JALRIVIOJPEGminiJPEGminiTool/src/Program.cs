@@ -505,9 +505,9 @@ namespace JALRIVIO.JPEGmini.JPEGminiTool
         }
 
         /// <summary>
-        /// With update info, the result is appended as key:value; pairs. ':' and ';' in the URL are
-        /// escaped as \3A and \3B so they cannot split those fields. Without update info, the file
-        /// holds only the numeric code.
+        /// With update info, the result is appended as key:value; pairs. '\', ':' and ';' in the URL
+        /// are escaped as \5C, \3A and \3B so they cannot split those fields. Without update info,
+        /// the file holds only the numeric code.
         /// </summary>
         private static void ReportCheckUpdateStatus(ErrorCodes errorCode, string resultPath, YL_UpdateInfo updateInfo)
         {
@@ -519,7 +519,7 @@ namespace JALRIVIO.JPEGmini.JPEGminiTool
                 string parameterSeparatorReplacement = @"\3B";
 
                 string encodedUpdateURL = updateInfo.UpdateUrl
-                    .Replace("\\", @"\")
+                    .Replace("\\", @"\5C")
                     .Replace(":", valueSeparatorReplacement)
                     .Replace(";", parameterSeparatorReplacement);
 
@@ -724,11 +724,9 @@ namespace JALRIVIO.JPEGmini.JPEGminiTool
                 _dataPersistant.SetData(DataPersistant.Keys.SessionOutput, 0ul);
                 _dataPersistant.SetData(DataPersistant.Keys.SessionCount, 0ul);
                 _dataPersistant.SetData(DataPersistant.Keys.SessionInput, 0ul);
-                // The result is written before SaveData. If saving then throws, a second status is
-                // reported after the success already written.
-                ReportStatus(ErrorCodes.NoError, resultPath);
-
                 _dataPersistant.SaveData();
+
+                ReportStatus(ErrorCodes.NoError, resultPath);
             }
             catch (Exception ex)
             {
