@@ -23,6 +23,7 @@ public class InstallRunnerProcTests
         var helper = Process.Start(info);
         var output = helper.StandardOutput.ReadToEnd();
         helper.WaitForExit();
+        Directory.Delete(installDir, true);
 
         Assert.Contains("msiexec /qb /i update.msi", output);
         Assert.Contains("JPEGminiPro cwd=" + installDir, output);
