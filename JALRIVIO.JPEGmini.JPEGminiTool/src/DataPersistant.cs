@@ -66,8 +66,7 @@ namespace JALRIVIO.JPEGmini.JPEGminiTool
 
         internal void Increment(Keys key, UInt64 n)
         {
-            var savedSpace = GetData(key);
-            SetData(key, savedSpace + n);
+            SetData(key, GetData(key) + n);
         }
 
         internal void LoadDataAsync()
@@ -193,12 +192,12 @@ namespace JALRIVIO.JPEGmini.JPEGminiTool
             }
             try
             {
-                foreach (var value in values.Keys)
+                foreach (var name in values.Keys)
                 {
                     // A setting name not found in _stringToKeys is not a statistic and is skipped.
                     Keys key;
-                    if (_stringToKeys.TryGetValue(value, out key))
-                        SetData(key, values[value]);
+                    if (_stringToKeys.TryGetValue(name, out key))
+                        SetData(key, values[name]);
                 }
             }
             catch (Exception e)
@@ -221,9 +220,9 @@ namespace JALRIVIO.JPEGmini.JPEGminiTool
             {
                 // Only the text between the first and second '=' is used as the value. An unknown
                 // name or a bad number is logged and only that line is skipped.
-                var s1 = line.Split('=');
-                string name = s1[0];
-                string value = s1[1];
+                var parts = line.Split('=');
+                string name = parts[0];
+                string value = parts[1];
                 SetData(_stringToKeys[name], UInt64.Parse(value));
             }
             catch (Exception e)
@@ -313,7 +312,7 @@ namespace JALRIVIO.JPEGmini.JPEGminiTool
                 Increment(Keys.SessionInput, originalFileSize);
 
                 LoggerService.Current.LogDebug(String.Format("update result{0}", _result.TotalSpaceSavedInCurrentOparation));
-                var size = _result.TotalSpaceSavedInCurrentOparation > 0
+                var savedBytes = _result.TotalSpaceSavedInCurrentOparation > 0
                         ? (UInt64) _result.TotalSpaceSavedInCurrentOparation
                         : 0;
 
@@ -325,11 +324,11 @@ namespace JALRIVIO.JPEGmini.JPEGminiTool
                 // saved gives 380000. Negative savings count as 0, so output then equals input. If
                 // saved bytes ever exceeded the input, this unsigned subtraction would wrap to a
                 // huge number.
-                var lastOT = lastInput - size;
+                var lastOutput = lastInput - savedBytes;
 
-                SetData(Keys.LastOutput, lastOT);
-                Increment(Keys.SessionOutput, lastOT);
-                Increment(Keys.TotalOutput, lastOT);
+                SetData(Keys.LastOutput, lastOutput);
+                Increment(Keys.SessionOutput, lastOutput);
+                Increment(Keys.TotalOutput, lastOutput);
 
                 Increment(Keys.TotalCount, 1);
                 Increment(Keys.SessionCount, 1);

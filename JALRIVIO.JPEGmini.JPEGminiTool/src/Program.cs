@@ -308,15 +308,15 @@ namespace JALRIVIO.JPEGmini.JPEGminiTool
 
         private static void SetLogPath()
         {
-            string jpgName = ProductInfo.ProductName + ".log";
+            string logFileName = ProductInfo.ProductName + ".log";
 
-            var logFile = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "JPEGmini_logs");
+            var logFolder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "JPEGmini_logs");
 
             // The log path is set while the named mutex is held. It is released straight
             // afterwards, so only path setup is serialised.
             Lock(_syncLogObject);
 
-            LoggerService.SetPath(System.IO.Path.Combine(logFile, jpgName));
+            LoggerService.SetPath(System.IO.Path.Combine(logFolder, logFileName));
 
             _syncLogObject.ReleaseMutex();
 

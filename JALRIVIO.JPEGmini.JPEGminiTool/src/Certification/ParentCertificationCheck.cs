@@ -112,8 +112,7 @@ namespace JALRIVIO.JPEGmini.JPEGminiTool.Certification
             var managementObjectCollectionEnumerator = search.Get().GetEnumerator();
             if (!managementObjectCollectionEnumerator.MoveNext())
                 throw new Exception("Huh?");
-            uint parentId = (uint)managementObjectCollectionEnumerator.Current["ParentProcessId"];
-            return parentId;
+            return (uint)managementObjectCollectionEnumerator.Current["ParentProcessId"];
         }
 
         public bool ValidateParent()
@@ -123,8 +122,8 @@ namespace JALRIVIO.JPEGmini.JPEGminiTool.Certification
                 var myId = (uint)Process.GetCurrentProcess().Id;
                 // The grandparent is taken as the host, so one process is expected between the
                 // host and this tool.
-                var id1 = GetParentProcessId(myId);
-                var lightroomId = GetParentProcessId(id1);
+                var parentId = GetParentProcessId(myId);
+                var hostId = GetParentProcessId(parentId);
             
 
                 using (var searcher = new ManagementObjectSearcher(@"SELECT ProcessId, ExecutablePath, CommandLine FROM Win32_Process"))
@@ -142,15 +141,14 @@ namespace JALRIVIO.JPEGmini.JPEGminiTool.Certification
                                     CommandLine = (string)mo["CommandLine"]
                                 };
 
-                    var result = query.FirstOrDefault(a => a.Process.Id == lightroomId); 
+                    var result = query.FirstOrDefault(a => a.Process.Id == hostId); 
                     // Returns false when the grandparent is no longer running or is not visible to
                     // WMI.
                     if (null == result) return false;
 
-                    string str = result.Path;
-                    LoggerService.Current.LogInfo("Parent process: " + str);
+                    LoggerService.Current.LogInfo("Parent process: " + result.Path);
 
-                    return CheckParent(str);
+                    return CheckParent(result.Path);
                 }
             }
             catch (Exception ex)
